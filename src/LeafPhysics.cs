@@ -85,6 +85,8 @@ public class LeafPhysics : MonoBehaviour {
     }
 
     void Update() {
+        foreach (var force in new[] { PlusX, MinusX, PlusZ, MinusZ, TorqueX, TorqueZ })
+            force.Update(Time.deltaTime);
 
         // Any leaf moving faster than 0.1 units per second (squared speed 0.01) gets its rest
         // timer reset. Kinematic leaves being dragged by the rake skip the air model.
