@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Reflection;
 using System.Threading;
 using PlayerInput;
 using UnityEngine;
@@ -63,11 +65,14 @@ public static class Program {
     static void Snapshot() {
         var ground = GameObject.Find("Ground").GetComponent<IsoItem>();
         Console.WriteLine($"time {Time.frameCount * Host.FrameTime:F2}s, ground depth {ground.SetDepth:F2}");
-        int n = 1;
-        foreach (var player in UnityEngine.Object.FindObjectOfType<InputManager>().ActivePlayers) {
+        // The pad each player is bound to, read as an inspector would from the InputManager.
+        var pads = (Dictionary<XboxController, InputSource<PlayerController>>)typeof(InputManager)
+            .GetField("controllersToInput", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(UnityEngine.Object.FindObjectOfType<InputManager>());
+        foreach (var pad in pads) {
+            var player = pad.Value.Target;
             var anim = player.GetComponent<AnimationHandler>();
             var sheet = anim.Target.GetComponent<MeshRenderer>().material.GetTexture("_MainTex");
-            Console.WriteLine($"player {n++}: position {player.transform.position} facing {anim.Dir} frame {anim.Frame} sheet {(sheet == null ? "-" : sheet.name)} depth {player.GetComponent<IsoItem>().SetDepth:F2}");
+            Console.WriteLine($"pad {(int)pad.Key}: position {player.transform.position} facing {anim.Dir} frame {anim.Frame} sheet {(sheet == null ? "-" : sheet.name)} depth {player.GetComponent<IsoItem>().SetDepth:F2}");
         }
         Console.WriteLine($"leaves {UnityEngine.Object.FindObjectOfType<LeafHandler>().NumLeaves}");
         foreach (var pile in UnityEngine.Object.FindObjectsOfType<Pile>())
