@@ -22,7 +22,7 @@ public class PlayerController : MonoBehaviour {
     public float PushPower = 2;
 
     public float TimeToPushRake = 0.3f;
-    Vector3 rakeDir = new Vector2();
+    Vector3 rakeDir = new Vector3();
     Vector3 oldPos = new Vector3();
     Vector3 playerDir = new Vector3();
     AnimationHandler.Direction rakeAnimDir = AnimationHandler.Direction.UpRight;
@@ -138,21 +138,21 @@ public class PlayerController : MonoBehaviour {
                 }
             }
 
-            var input = new Vector3(
-                this.input.Axis(InputSource<PlayerController>.InputAxis.RakeX),
+            var rakeInput = new Vector3(
+                input.Axis(InputSource<PlayerController>.InputAxis.RakeX),
                 0,
-                this.input.Axis(InputSource<PlayerController>.InputAxis.RakeY));
+                input.Axis(InputSource<PlayerController>.InputAxis.RakeY));
             // A rake only starts from a quick flick. The stick must pass 0.7 within TimeToPushRake
             // of leaving the 0.2 dead zone. rakeTime -1 blocks a new rake until the stick returns
             // to centre.
-            if (input.magnitude < 0.2f)
+            if (rakeInput.magnitude < 0.2f)
                 rakeTime = 0;
             else if (rakeTime >= 0)
                 rakeTime += Time.deltaTime;
 
-            if (rakeTime >= 0 && input.magnitude > 0.7f && rakeTime < TimeToPushRake) {
-                playerDir = -input;
-                rakeDir = input;
+            if (rakeTime >= 0 && rakeInput.magnitude > 0.7f && rakeTime < TimeToPushRake) {
+                playerDir = -rakeInput;
+                rakeDir = rakeInput;
                 state = State.Raking;
                 // The rake anim faces away from the stick, since the rake reaches out and pulls
                 // back toward the player.
@@ -175,7 +175,7 @@ public class PlayerController : MonoBehaviour {
                 rakeTimer.Start(0.15f, Rake);
             }
 
-            if (state == State.Walking && this.input.ButtonPressedThisFrame(InputSource<PlayerController>.InputButton.MakePile)) {
+            if (state == State.Walking && input.ButtonPressedThisFrame(InputSource<PlayerController>.InputButton.MakePile)) {
                 rakeDir = playerDir;
                 state = State.MakingPile;
 
@@ -232,7 +232,7 @@ public class PlayerController : MonoBehaviour {
         // Each leaf has a random outcome: 65% are dragged kinematically along with the rake, 18%
         // are flung into the air, and 17% stay put.
         foreach (var leaf in potentialLeaves) {
-            var velocity = UnityEngine.Random.Range(0f, 1);
+            var roll = UnityEngine.Random.Range(0f, 1);
         
             var startPos = leaf.transform.position;
             var localPos = startPos - transform.position;
@@ -240,7 +240,7 @@ public class PlayerController : MonoBehaviour {
             moveAmt += UnityEngine.Random.Range(-0.1f, 0.1f);
             var pull = rakeDir * moveAmt;
 
-            if (velocity < 0.65f) {
+            if (roll < 0.65f) {
                 leaf.Body.isKinematic = true;
                 pull.x += UnityEngine.Random.Range(-0.05f, 0.05f);
                 pull.z += UnityEngine.Random.Range(-0.05f, 0.05f);
@@ -258,7 +258,7 @@ public class PlayerController : MonoBehaviour {
                     if (leaf != null)
                         leaf.Body.isKinematic = false;
                 };
-            } else if (velocity < 0.83f) {
+            } else if (roll < 0.83f) {
                 pull.Normalize();
 
                 pull = Quaternion.Euler(UnityEngine.Random.Range(-30f, 30f), UnityEngine.Random.Range(-30f, 30f), UnityEngine.Random.Range(-30f, 30f)) * pull;
@@ -296,7 +296,7 @@ public class PlayerController : MonoBehaviour {
                     leafCount = LeafsForPile[i] - 1;
                 }
                 // Pile size runs from 0.4 for the smallest tier to 1.4 for the largest.
-                var power = (float)i / (float)(LeafsForPile.Length - 1) + 0.4f;
+                var power = (float)i / (LeafsForPile.Length - 1) + 0.4f;
                 var pile = Instantiate(PilePrefab);
                 pile.NumLeaves = leafCount;
                 pile.InitialPop = power;
