@@ -14,7 +14,7 @@ public class AnimationHandler : MonoBehaviour
 	private Material mat;
 	private Mesh mesh;
 	private AnimationInfo animationInfo;
-	private Vector3 spriteSize = new Vector2();
+	private Vector3 spriteSize = new Vector3();
 
 	private List<Vector3> verts = new List<Vector3>() { new Vector3(1, 1, 0), new Vector3(1, -1, 0), new Vector3(-1, -1, 0), new Vector3(-1, 1, 0) };
 	private List<Vector2> uvs = new List<Vector2>() { new Vector2(1, 1), new Vector2(1, 0), new Vector2(0, 0), new Vector2(0, 1) };
@@ -57,7 +57,6 @@ public class AnimationHandler : MonoBehaviour
 		// Offset is measured in pixels from the top-left of a cell, so y is flipped against the
 		// cell height to place the pivot at the origin.
 		Vector3 offsetVector = new Vector3(animationInfo.Offset.x, spriteSize.y - animationInfo.Offset.y);
-		Vector3 pixelSize = new Vector3(spriteSize.x, spriteSize.y);
 		verts[0] = (Vector3.Scale(new Vector3(1, 1), spriteSize) - offsetVector) * PixelScale;
 		verts[1] = (Vector3.Scale(new Vector3(1, 0), spriteSize) - offsetVector) * PixelScale;
 		verts[2] = (Vector3.Scale(new Vector3(0, 0), spriteSize) - offsetVector) * PixelScale;
@@ -73,10 +72,10 @@ public class AnimationHandler : MonoBehaviour
 		float minY = (3 - (int)Dir) * spriteSize.y / animationInfo.Sheet.height;
 		float maxY = minY + spriteSize.y / animationInfo.Sheet.height;
 
-		uvs[0] = new Vector3(maxX, maxY);
-		uvs[1] = new Vector3(maxX, minY);
-		uvs[2] = new Vector3(minX, minY);
-		uvs[3] = new Vector3(minX, maxY);
+		uvs[0] = new Vector2(maxX, maxY);
+		uvs[1] = new Vector2(maxX, minY);
+		uvs[2] = new Vector2(minX, minY);
+		uvs[3] = new Vector2(minX, maxY);
 
 		mesh.SetUVs(0, uvs);
 
