@@ -102,10 +102,6 @@ public class IsoHandler : MonoBehaviour
 		camUp = mainCamera.transform.up;
 		camPos = mainCamera.transform.position;
 
-		float cameraHeight = mainCamera.orthographicSize * 2;
-		float cameraWidth = cameraHeight * mainCamera.aspect;
-		Vector3 cameraOrigin = mainCamera.ViewportToWorldPoint(new Vector3(0, 0));
-
 		ordered.Clear();
 		// Depths are handed out from here in Visit order; each item then pushes the next one
 		// further by 0.01 plus twice its thickness.
@@ -335,11 +331,11 @@ public class IsoHandler : MonoBehaviour
 	/// </summary>
 	private void Visit(IsoItem item)
 	{
-		if (item.MarkPerm == true)
+		if (item.MarkPerm)
 		{
 			return;
 		}
-		if (item.MarkTemp == true)
+		if (item.MarkTemp)
 		{
 			item.MarkTemp = false;
 			item.MarkPerm = true;
