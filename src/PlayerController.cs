@@ -220,9 +220,8 @@ public class PlayerController : MonoBehaviour {
         rakeBackTween.OnFinish = FinishedRake;
 
         var potentialLeaves = new List<LeafPhysics>();
-        var mask = LayerMask.GetMask("leaf");
         // Reach sphere sits ahead of the player, opposite to the pull direction.
-        foreach (var col in Physics.OverlapSphere(rakeBackStart - rakeDir * RakeReachDist, RakeReachRadius, mask)) {
+        foreach (var col in Physics.OverlapSphere(rakeBackStart - rakeDir * RakeReachDist, RakeReachRadius, leafLayer)) {
             var leaf = col.GetComponentInParent<LeafPhysics>();
             if (leaf != null) {
                 potentialLeaves.Add(leaf);
