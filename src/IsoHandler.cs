@@ -229,7 +229,7 @@ public class IsoHandler : MonoBehaviour
 								{
 									if (hit == null || dotCam < closestHitCapsule)
 									{
-										closestHitCapsule = cHit.distance;
+										closestHitCapsule = dotCam;
 										hit = newIso;
 									}
 								}
@@ -278,7 +278,7 @@ public class IsoHandler : MonoBehaviour
 								{
 									if (hit == null || dotCam < closestHitSphere)
 									{
-										closestHitSphere = cHit.distance;
+										closestHitSphere = dotCam;
 										hit = newIso;
 									}
 								}

@@ -119,7 +119,7 @@ public class LeafPhysics : MonoBehaviour {
         } else {
             // Leaves age three times faster once the handler is at or above its leaf limit, which
             // frees space for new ones sooner.
-            deadLife -= Time.deltaTime * (leafHandler.NumLeaves >= leafHandler.MaxLeaves? 3 : 1);
+            deadLife -= Time.deltaTime * (leafHandler != null && leafHandler.NumLeaves >= leafHandler.MaxLeaves? 3 : 1);
             if (deadLife <= 0 && !isFading) {
                 FadeOut(2);
             }

@@ -138,7 +138,7 @@ public class PlayerController : MonoBehaviour {
                 }
             }
 
-            var rakeInput = new Vector3(
+            var rakeInput = input == null ? new Vector3() : new Vector3(
                 input.Axis(InputSource<PlayerController>.InputAxis.RakeX),
                 0,
                 input.Axis(InputSource<PlayerController>.InputAxis.RakeY));
@@ -175,7 +175,7 @@ public class PlayerController : MonoBehaviour {
                 rakeTimer.Start(0.15f, Rake);
             }
 
-            if (state == State.Walking && input.ButtonPressedThisFrame(InputSource<PlayerController>.InputButton.MakePile)) {
+            if (state == State.Walking && input != null && input.ButtonPressedThisFrame(InputSource<PlayerController>.InputButton.MakePile)) {
                 rakeDir = playerDir;
                 state = State.MakingPile;
 

@@ -72,8 +72,12 @@ public class YardTests {
         var player = Player;
         var anim = player.GetComponent<AnimationHandler>();
         player.transform.position = new Vector3(0, 1, 0);
+        // A player that no pad is bound to yet falls and stands too.
+        var unbound = Object.Instantiate(Find<InputManager>().PlayerPrefab);
+        unbound.transform.position = new Vector3(-5, 1, 0);
         Run(1);
         Assert.InRange(player.transform.position.y, 0, 0.05f);
+        Assert.InRange(unbound.transform.position.y, 0, 0.05f);
 
         XCI.SetAxis(Pad1, XboxAxis.LeftStickX, 0.6f);
         XCI.SetAxis(Pad1, XboxAxis.LeftStickY, -0.8f);
@@ -300,6 +304,15 @@ public class YardTests {
         Run(8);
         Assert.True(falling == null);
         Assert.Equal(0, handler.NumLeaves);
+
+        // Without a leaf handler a still leaf ages at the plain rate: within 40 s, then a 2 s fade.
+        Object.Destroy(handler);
+        Host.Frame();
+        var alone = Leaf(0, 0.05f, 0);
+        int end = Time.frameCount + 60 * 43;
+        while (alone != null && Time.frameCount < end)
+            Host.Frame();
+        Assert.True(alone == null);
     }
 
     [Fact]
@@ -315,6 +328,21 @@ public class YardTests {
         Assert.Equal(player.x, image.x, 3);
         Assert.Equal(player.y, image.y, 3);
         Assert.Equal(iso.SetDepth, image.z, 3);
+    }
+
+    [Fact]
+    public void IsoHandlerLinksThePlayerToTheNearestSpriteItsCapsuleSweeps() {
+        NoLeaves();
+        var start = Player.transform.position;
+        // Two leaves ahead along the view, 0.35 to its right: inside the player's capsule sweep,
+        // clear of its own collider. The sweep reaches the near one first.
+        var near = Leaf(start.x + 0.96f, 0.05f, start.z + 0.46f);
+        var far = Leaf(start.x + 0.99f, 0.05f, start.z + 0.49f);
+        Run(0.1f);
+        var behind = typeof(IsoItem).GetField("Behind", BindingFlags.Instance | BindingFlags.NonPublic);
+        var iso = Player.GetComponent<IsoItem>();
+        Assert.Contains(iso, (HashSet<IsoItem>)behind.GetValue(near.GetComponent<IsoItem>()));
+        Assert.DoesNotContain(iso, (HashSet<IsoItem>)behind.GetValue(far.GetComponent<IsoItem>()));
     }
 
     [Fact]
