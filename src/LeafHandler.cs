@@ -177,7 +177,7 @@ public class LeafHandler : MonoBehaviour
 		bool hasWind = windForce.sqrMagnitude > 0.00001f;
 		bool hasWhirlwind = whirlwindForce > 0;
 
-		Vector2 windForceV2 = new Vector2(windForce.x, windForce.y);
+		Vector2 windForceV2 = new Vector2(windForce.x, windForce.z);
 		windForceV2.Normalize();
 
 		float maxVelocity = 3 * 3;
@@ -195,8 +195,9 @@ public class LeafHandler : MonoBehaviour
 					forceDampen = Math.Max(0, Math.Min(1, 8 - forceDampen));
 
 					// Force is scaled by frame time times 60 so the push matches a 60 fps rate;
-					// resting leaves get 3 times the force, airborne ones 0.4.
-					l.Body.AddForce(new Vector3(windForce.x * UnityEngine.Random.Range(0.75f, 1.0f), windForce.y * UnityEngine.Random.Range(0.9f, 1.0f), windForce.z * UnityEngine.Random.Range(0.75f, 1.0f)) * Time.deltaTime * 60 * (l.Resting ? 3 : 0.4f));
+					// resting leaves get 3 times the force, airborne ones 0.4. The dampening fades
+					// the push out for leaves already moving 7 to 8 units per second downwind.
+					l.Body.AddForce(new Vector3(windForce.x * UnityEngine.Random.Range(0.75f, 1.0f), windForce.y * UnityEngine.Random.Range(0.9f, 1.0f), windForce.z * UnityEngine.Random.Range(0.75f, 1.0f)) * Time.deltaTime * 60 * (l.Resting ? 3 : 0.4f) * forceDampen);
 				}
 			}
 			Vector2 pos = new Vector2(l.transform.position.x, l.transform.position.z);

@@ -70,6 +70,12 @@ public class LeafPhysics : MonoBehaviour {
     void OnDestroy() {
         if (leafHandler != null)
             leafHandler.RemoveLeaf(this);
+        // A fading leaf still needs its material copies; the fade destroys them at its end.
+        if (!isFading) {
+            foreach(var mat in mats) {
+                Destroy(mat);
+            }
+        }
     }
 
     void FixedUpdate() {
@@ -146,7 +152,12 @@ public class LeafPhysics : MonoBehaviour {
         }, SimpleTween.EaseLinear, 1, 0, time);
         // Captured in a local because the tween callback runs after this component is gone.
         var obj = gameObject;
-        tween.OnFinish = () => Destroy(obj);
+        tween.OnFinish = () => {
+            Destroy(obj);
+            foreach(var mat in mats) {
+                Destroy(mat);
+            }
+        };
         Destroy(this);
     }
 

@@ -133,7 +133,7 @@ public class PlayerController : MonoBehaviour {
                         var pushForce = Mathf.Pow(1 - dist / PushRadius, PushPower) * Time.deltaTime * PushForce;
                         
                         pushDir.y += UnityEngine.Random.Range(0.4f, 1);
-                        leaf.Body.AddForce(pushDir * (9 + UnityEngine.Random.Range(0f, 9)) * pushForce * Time.deltaTime * 60);
+                        leaf.Body.AddForce(pushDir * (9 + UnityEngine.Random.Range(0f, 9)) * pushForce);
                     }
                 }
             }

@@ -60,11 +60,12 @@ namespace UnityEngine {
                     continue;
                 if (obj is GameObject go) {
                     DestroyTree(go);
-                } else {
-                    var c = (Component)obj;
+                } else if (obj is Component c) {
                     Call(c, "OnDestroy");
                     c.destroyed = true;
                     c.gameObject.components.Remove(c);
+                } else {
+                    obj.destroyed = true;
                 }
                 Changed();
             }
