@@ -71,10 +71,13 @@ public class LeafPhysics : MonoBehaviour {
         if (leafHandler != null)
             leafHandler.RemoveLeaf(this);
         // A fading leaf still needs its material copies; the fade destroys them at its end.
-        if (!isFading) {
-            foreach(var mat in mats) {
-                Destroy(mat);
-            }
+        if (!isFading)
+            DestroyMats();
+    }
+
+    void DestroyMats() {
+        foreach(var mat in mats) {
+            Destroy(mat);
         }
     }
 
@@ -154,9 +157,7 @@ public class LeafPhysics : MonoBehaviour {
         var obj = gameObject;
         tween.OnFinish = () => {
             Destroy(obj);
-            foreach(var mat in mats) {
-                Destroy(mat);
-            }
+            DestroyMats();
         };
         Destroy(this);
     }
